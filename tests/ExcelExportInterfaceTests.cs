@@ -19,10 +19,11 @@ namespace mExcelExport.Tests
 
         public void Dispose() { Directory.Delete(dir, true); }
 
-        // A staging database made from stubs/statistiche.sql, then changed by extraSql
+        // A new staging database made from stubs/statistiche.sql, then changed by extraSql
         string Database(string extraSql)
         {
             string db = Path.Combine(dir, "statistiche.db");
+            File.Delete(db);
             using (SqliteConnection conn = new SqliteConnection("Data Source=" + db))
             using (SqliteCommand cmd = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "statistiche.sql")) + extraSql, conn))
             {
@@ -118,7 +119,6 @@ namespace mExcelExport.Tests
             Assert.Equal(new[] { "Errore" }, Titles());
 
             answered.Clear();
-            File.Delete(Path.Combine(dir, "statistiche.db"));
             Assert.Equal("KO", Export(Database(""), null));
             Assert.Equal(new[] { "Esportazione Statistiche" }, Titles());
 
