@@ -11,11 +11,11 @@ namespace mExcelExport
 {
     public class ExcelExportInterface
     {
-        public string esportaStatistica(string param)
+        public string esportaStatistica(string dbPath)
         {
             string strTrim;
 
-            strTrim = param.Trim();
+            strTrim = dbPath.Trim();
             DataSet dsSrc = new DataSet();
 
             int nRes = exportDb(strTrim, ref dsSrc);

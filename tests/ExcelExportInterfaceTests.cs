@@ -35,7 +35,7 @@ namespace mExcelExport.Tests
 
         // Calls the library as its caller does, answering the save dialog with saveAs (null cancels it)
         // and every message box with "No" or "OK"; the titles of the forms answered are in answered.
-        string Export(string param, string saveAs)
+        string Export(string dbPath, string saveAs)
         {
             Timer timer = new Timer();
             timer.Interval = 100;
@@ -64,7 +64,7 @@ namespace mExcelExport.Tests
             timer.Start();
             try
             {
-                return new ExcelExportInterface().esportaStatistica(param);
+                return new ExcelExportInterface().esportaStatistica(dbPath);
             }
             finally
             {
