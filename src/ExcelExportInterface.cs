@@ -162,7 +162,6 @@ namespace mExcelExport
         {
             int nRitorno = -1;
             _lastErr = "";
-            string strSql = String.Empty;
 
             OleDbCommand oleDbCommand1 = new OleDbCommand();
             OleDbDataAdapter oleDbDataAdapter1 = new OleDbDataAdapter();
@@ -170,14 +169,11 @@ namespace mExcelExport
             try
             {
                 #region SELEZIONA
-                strSql = strQuery;
-
-                oleDbCommand1.CommandText = strSql;
+                oleDbCommand1.CommandText = strQuery;
                 oleDbCommand1.Connection = oleConn;
 
                 oleDbDataAdapter1.SelectCommand = oleDbCommand1;
                 oleDbDataAdapter1.Fill(dsRitorno, nometab);
-                DataTable dt = dsRitorno.Tables[nometab];
                 nRitorno = 1;
                 #endregion SELEZIONA
 
